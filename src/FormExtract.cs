@@ -378,8 +378,10 @@ namespace QSRClient
                     }
                 }
 
-                // Any other non-OK status is only logged, and the method returns null.
+                // Any other non-OK status is only logged and its response closed, and the method
+                // returns null.
                 WriteLog(string.Format("ResponseStatus[{0}]:[{1}]", webResp.StatusCode, webResp.StatusDescription));
+                webResp.Close();
             }
             catch (Exception ex)
             {

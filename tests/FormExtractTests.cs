@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Ionic.Zip;
 using Xunit;
@@ -174,6 +175,29 @@ namespace QSRClient.Tests
                 Assert.Equal(3, reply.status);
                 Assert.Empty(reply.val);
                 Assert.Equal("unknown code", reply.ErrorDetail);
+
+                // A success status other than OK gives null, and its reply must not keep one of the
+                // host's two connections: else the third call waits out the request's timeout.
+                Task.Run(() =>
+                {
+                    for (int i = 0; i < 3; i++)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        context.Response.StatusCode = 201;
+                        using (StreamWriter writer = new StreamWriter(context.Response.OutputStream))
+                        {
+                            writer.Write("{ \"status\": 0, \"val\": [ \"x\" ] }");
+                        }
+                    }
+                });
+                for (int i = 0; i < 3; i++)
+                {
+                    object created = "no reply";
+                    System.Threading.Thread call = new System.Threading.Thread(() => created = Call(form, "PostRequest", url, "[]"));
+                    call.Start();
+                    Assert.True(call.Join(10000));
+                    Assert.Null(created);
+                }
             }
 
             // Nothing listens any more.
