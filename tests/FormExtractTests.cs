@@ -192,11 +192,9 @@ namespace QSRClient.Tests
                 });
                 for (int i = 0; i < 3; i++)
                 {
-                    object created = "no reply";
-                    System.Threading.Thread call = new System.Threading.Thread(() => created = Call(form, "PostRequest", url, "[]"));
-                    call.Start();
-                    Assert.True(call.Join(10000));
-                    Assert.Null(created);
+                    Task<object> call = Task.Run(() => Call(form, "PostRequest", url, "[]"));
+                    Assert.True(call.Wait(10000));
+                    Assert.Null(call.Result);
                 }
             }
 
